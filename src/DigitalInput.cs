@@ -26,7 +26,7 @@ namespace UltraViewEVP.Vos
                 EioUdpRegistryNode.AddSubKey("DeviceType", LineType.ToString());
                 EioUdpRegistryNode.AddSubKey("GoingLowEvent", EventName);
                 EioUdpRegistryNode.AddSubKey("HostId", ((Device)this.Parent).General.Name);
-                if (LineType == DigitalLineType.USB)
+                if (LineType == DigitalLineType.DIO_USB)
                 {
                     EioUdpRegistryNode.AddSubKey("Line", ((Device)this.Parent).DigitalOutputs.Count + Index + 1);
                     EioUdpRegistryNode.AddSubKey("LineNumber", 0);

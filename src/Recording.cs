@@ -238,7 +238,7 @@ namespace UltraViewEVP.Vos
             foreach (var storage in this.referencedStorages)
             {
                 // Every storage that is not continuous is written as an event recording.
-                if (storage.StorageType == StorageType.Continuous)
+                if (storage.StorageType == StorageType.CONTINUOUS)
                 {
                     writer.WriteStartElement("ContinuousRecording");
                     writer.WriteElementString("Stream", storage.StreamIdentifier);

@@ -934,15 +934,39 @@ namespace UltraViewEVP.Vos
 
             if (inputSource.Streams != null)
             {
-                int identifier = 0;       // will overridden by IP and casted.  Analog would start at 0..
+                // The master node is written on every call. When a slave stream is given, a second
+                // node follows, identified by its own port id plus the remote id.
+                VWRegistryNode sourceRegistryNode = inRegistryNode.AddSubNode(GetSourceId(null).ToString());    // add the subnode at the ip camera port
+                FillRegistrySourceNode(sourceRegistryNode, null);                                       // fill it out
 
-                // A local source uses the port id computed from the input index. A remote one uses
-                // an id kept per "address:index+5001" key, so every stream of the same remote
-                // input reuses the first id it was given.
-                identifier = PortMapper.CalculateVideoPortId(inputSource.Index, isAlternate);
+                if (slaveStream != null)
+                {
+                    VWRegistryNode sourceRegistrynode = inRegistryNode.AddSubNode(GetSourceId(slaveStream).ToString());    // add the subnode at the ip camera port
+                    FillRegistrySourceNode(sourceRegistrynode, slaveStream);                                // fill it out
+                }
 
-                string key = inputSource.Data.Address.ToString() + ":" + (inputSource.Index + 5001);
+            }
+        }
 
+        /// <summary>
+        /// The Sources id of this stream, or of its slave stream when one is given. The storages of
+        /// the stream are filed under the same id.
+        /// </summary>
+        internal int GetSourceId(SlaveStream slaveStream)
+        {
+            VideoInput inputSource = (VideoInput)Parent;
+            bool isAlternate = IsAlternate;
+            int identifier = 0;       // will overridden by IP and casted.  Analog would start at 0..
+
+            // A local source uses the port id computed from the input index. A remote one uses
+            // an id kept per "address:index+5001" key, so every stream of the same remote
+            // input reuses the first id it was given.
+            identifier = PortMapper.CalculateVideoPortId(inputSource.Index, isAlternate);
+
+            string key = inputSource.Data.Address.ToString() + ":" + (inputSource.Index + 5001);
+
+            if (slaveStream == null)
+            {
                 // don't need a remote port id for a local source
                 if (inputSource.Data.Address.CompareTo("localhost") != 0)
                 {
@@ -956,32 +980,44 @@ namespace UltraViewEVP.Vos
                         ((VwConfiguration)Parent.Parent).RemotePortIds.Add(key, ((VwConfiguration)Parent.Parent).LastRemotePortId);
                     }
                 }
-                // The master node is written on every call. When a slave stream is given, a second
-                // node follows, identified by its own port id plus the remote id.
-                VWRegistryNode sourceRegistryNode = inRegistryNode.AddSubNode(identifier.ToString());    // add the subnode at the ip camera port
-                FillRegistrySourceNode(sourceRegistryNode, null);                                       // fill it out
-
-                if (slaveStream != null)
-                {
-                    identifier = PortMapper.CalculateVideoPortId(inputSource.Index, slaveStream.Index, isAlternate);
-                    // don't need a remote port id for a local source
-                    if (inputSource.Data.Address.CompareTo("localhost") != 0)
-                    {
-                        if (((VwConfiguration)Parent.Parent).RemotePortIds.ContainsKey(key))
-                        {
-                            identifier += ((VwConfiguration)Parent.Parent).RemotePortIds[key];
-                        }
-                        else
-                        {
-                            identifier += ++((VwConfiguration)Parent.Parent).LastRemotePortId;
-                            ((VwConfiguration)Parent.Parent).RemotePortIds.Add(key, ((VwConfiguration)Parent.Parent).LastRemotePortId);
-                        }
-                    }
-                    VWRegistryNode sourceRegistrynode = inRegistryNode.AddSubNode(identifier.ToString());    // add the subnode at the ip camera port
-                    FillRegistrySourceNode(sourceRegistrynode, slaveStream);                                // fill it out
-                }
-
             }
+            else
+            {
+                identifier = PortMapper.CalculateVideoPortId(inputSource.Index, slaveStream.Index, isAlternate);
+                // don't need a remote port id for a local source
+                if (inputSource.Data.Address.CompareTo("localhost") != 0)
+                {
+                    if (((VwConfiguration)Parent.Parent).RemotePortIds.ContainsKey(key))
+                    {
+                        identifier += ((VwConfiguration)Parent.Parent).RemotePortIds[key];
+                    }
+                    else
+                    {
+                        identifier += ++((VwConfiguration)Parent.Parent).LastRemotePortId;
+                        ((VwConfiguration)Parent.Parent).RemotePortIds.Add(key, ((VwConfiguration)Parent.Parent).LastRemotePortId);
+                    }
+                }
+            }
+            return identifier;
+        }
+
+        /// <summary>
+        /// The input name with the alternate postfix, and for a slave stream the slave postfix, a
+        /// dash and the 1-based slave index.
+        /// </summary>
+        internal string GetSessionName(SlaveStream slaveStream)
+        {
+            string sessionName = ((VideoInput)Parent).Data.Name;
+            if (IsAlternate)
+            {
+                sessionName += PostfixValues.AlternatePostfix;
+            }
+            if (slaveStream != null)
+            {
+                
+                sessionName += PostfixValues.SlavePostfix + "-" + (slaveStream.Index + 1);
+            }
+            return sessionName;
         }
 
         internal void FillRegistryAccessManagerVideo(VWRegistryNode inRegistryNode)
@@ -1331,16 +1367,7 @@ namespace UltraViewEVP.Vos
                 inRegistryNode.AddSubKey("TunnelPort", inputSource.Data.TunnelPort);
             }
 
-            string sessionName = inputSource.Data.Name;
-            if (isAlternate)
-            {
-                sessionName += PostfixValues.AlternatePostfix;
-            }
-            if (slaveStream != null)
-            {
-                
-                sessionName += PostfixValues.SlavePostfix + "-" + (slaveStream.Index + 1);
-            }
+            string sessionName = GetSessionName(slaveStream);
             inRegistryNode.AddSubKey("SessionName", sessionName);
             inRegistryNode.AddSubKey("Name", sessionName);
             if (inputSource.Data.VideoFormat != VideoFormat.UNKNOWN)
