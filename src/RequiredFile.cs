@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Xml.Serialization;
 using UltraViewEVP.Configuration.Registry;
@@ -6,9 +7,9 @@ namespace UltraViewEVP.Vos
 {
     /// <summary>
     /// A file the device needs, listed under "Required Files\&lt;type&gt;\&lt;file name&gt;" with its
-    /// revision.
+    /// revision. Files of the same kind are equal when FileName and Revision are.
     /// </summary>
-    public class RequiredFile : IVwEntity
+    public class RequiredFile : IVwEntity, IEquatable<RequiredFile>
     {
         private string fileName = string.Empty;
         private int revision;
@@ -55,5 +56,71 @@ namespace UltraViewEVP.Vos
             FileName = inRegistryNode.Name;
             Revision = inRegistryNode.SubKeys["Revision"].KeyValueInt;
         }
+
+        #region Operator Overloads
+        public static bool operator ==(RequiredFile firstArg, RequiredFile secondArg)
+        {
+            if (ReferenceEquals(firstArg, secondArg))
+            {
+                return true;
+            }
+
+            // If one is null, but not both, return false.
+            if (ReferenceEquals(firstArg, null))
+            {
+                return false;
+            }
+            if (ReferenceEquals(secondArg, null))
+            {
+                return false;
+            }
+
+            return firstArg.Equals(secondArg);
+        }
+
+        public static bool operator !=(RequiredFile firstArg, RequiredFile secondArg)
+        {
+            return !(firstArg == secondArg);
+        }
+        #endregion
+
+        #region Interface Implementation
+        public bool Equals(RequiredFile other)
+        {
+            if (this.GetType() == other.GetType() && this.FileName == other.FileName && this.Revision == other.Revision)
+            {
+                return true;
+            }
+
+            return false;
+        }
+
+        public override bool Equals(object obj)
+        {
+            if (obj == null)
+            {
+                return false;
+            }
+
+            if (!(obj is RequiredFile))
+            {
+                return false;
+            }
+
+            return Equals(obj as RequiredFile);
+        }
+
+        public override int GetHashCode()
+        {
+            unchecked
+            {
+                int hash = 11;
+                hash = hash * 17 + FileName.GetHashCode();
+                hash = hash * 17 + Revision.GetHashCode();
+
+                return hash;
+            }
+        }
+        #endregion
     }
 }

@@ -965,37 +965,25 @@ namespace UltraViewEVP.Vos
 
             string key = inputSource.Data.Address.ToString() + ":" + (inputSource.Index + 5001);
 
-            if (slaveStream == null)
-            {
-                // don't need a remote port id for a local source
-                if (inputSource.Data.Address.CompareTo("localhost") != 0)
-                {
-                    if (((VwConfiguration)Parent.Parent).RemotePortIds.ContainsKey(key))
-                    {
-                        identifier = ((VwConfiguration)Parent.Parent).RemotePortIds[key];
-                    }
-                    else
-                    {
-                        identifier = ++((VwConfiguration)Parent.Parent).LastRemotePortId;
-                        ((VwConfiguration)Parent.Parent).RemotePortIds.Add(key, ((VwConfiguration)Parent.Parent).LastRemotePortId);
-                    }
-                }
-            }
-            else
+            if (slaveStream != null)
             {
                 identifier = PortMapper.CalculateVideoPortId(inputSource.Index, slaveStream.Index, isAlternate);
-                // don't need a remote port id for a local source
-                if (inputSource.Data.Address.CompareTo("localhost") != 0)
+            }
+            // don't need a remote port id for a local source
+            if (inputSource.Data.Address.CompareTo("localhost") != 0)
+            {
+                if (!((VwConfiguration)Parent.Parent).RemotePortIds.ContainsKey(key))
                 {
-                    if (((VwConfiguration)Parent.Parent).RemotePortIds.ContainsKey(key))
-                    {
-                        identifier += ((VwConfiguration)Parent.Parent).RemotePortIds[key];
-                    }
-                    else
-                    {
-                        identifier += ++((VwConfiguration)Parent.Parent).LastRemotePortId;
-                        ((VwConfiguration)Parent.Parent).RemotePortIds.Add(key, ((VwConfiguration)Parent.Parent).LastRemotePortId);
-                    }
+                    ((VwConfiguration)Parent.Parent).RemotePortIds.Add(key, ++((VwConfiguration)Parent.Parent).LastRemotePortId);
+                }
+                // A master takes the remote id, a slave adds it to its own port id.
+                if (slaveStream == null)
+                {
+                    identifier = ((VwConfiguration)Parent.Parent).RemotePortIds[key];
+                }
+                else
+                {
+                    identifier += ((VwConfiguration)Parent.Parent).RemotePortIds[key];
                 }
             }
             return identifier;

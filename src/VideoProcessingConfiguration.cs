@@ -13,7 +13,7 @@ namespace UltraViewEVP.Vos
     /// Revision only.
     /// </summary>
     [TypeConverter(typeof(ExpandableObjectConverter))]
-    public class VideoProcessingConfiguration : RequiredFile, IEquatable<VideoProcessingConfiguration>
+    public class VideoProcessingConfiguration : RequiredFile
     {
         private RequiredFileType fileType = RequiredFileType.VideoPluginConfiguration;
 
@@ -102,71 +102,5 @@ namespace UltraViewEVP.Vos
             // Return the hexadecimal string.
             return sBuilder.ToString();
         }
-
-        #region Operator Overloads
-        public static bool operator ==(VideoProcessingConfiguration firstArg, VideoProcessingConfiguration secondArg)
-        {
-            if (ReferenceEquals(firstArg, secondArg))
-            {
-                return true;
-            }
-
-            // If one is null, but not both, return false.
-            if (ReferenceEquals(firstArg, null))
-            {
-                return false;
-            }
-            if (ReferenceEquals(secondArg, null))
-            {
-                return false;
-            }
-
-            return firstArg.Equals(secondArg);
-        }
-
-        public static bool operator !=(VideoProcessingConfiguration firstArg, VideoProcessingConfiguration secondArg)
-        {
-            return !(firstArg == secondArg);
-        }
-        #endregion
-
-        #region Interface Implementation
-        public bool Equals(VideoProcessingConfiguration other)
-        {
-            if (this.FileName == other.FileName && this.Revision == other.Revision)
-            {
-                return true;
-            }
-
-            return false;
-        }
-
-        public override bool Equals(object obj)
-        {
-            if (obj == null)
-            {
-                return false;
-            }
-
-            if (!(obj is VideoProcessingConfiguration))
-            {
-                return false;
-            }
-
-            return Equals(obj as VideoProcessingConfiguration);
-        }
-
-        public override int GetHashCode()
-        {
-            unchecked
-            {
-                int hash = 11;
-                hash = hash * 17 + FileName.GetHashCode();
-                hash = hash * 17 + Revision.GetHashCode();
-
-                return hash;
-            }
-        }
-        #endregion
     }
 }

@@ -9,7 +9,7 @@ namespace UltraViewEVP.Vos
     /// The plug-in file a video processor runs. Equality and hash cover FileName and Revision only.
     /// </summary>
     [TypeConverter(typeof(ExpandableObjectConverter))]
-    public class VideoProcessingPlugIn : RequiredFile, IEquatable<VideoProcessingPlugIn>
+    public class VideoProcessingPlugIn : RequiredFile
     {
         private RequiredFileType fileType = RequiredFileType.VideoWindowsPluginFile;
 
@@ -33,71 +33,5 @@ namespace UltraViewEVP.Vos
             VWRegistryNode filesNode = inRegistryNode.SuperNode.SuperNode.SubNodes["Required Files"].SubNodes[EnumDescription.GetValue(this.fileType)];
             base.DeserializeRegistry(filesNode.SubNodes[inRegistryNode.SubKeys["Plugin"].KeyValueStr]);
         }
-
-        #region Operator Overloads
-        public static bool operator ==(VideoProcessingPlugIn firstArg, VideoProcessingPlugIn secondArg)
-        {
-            if (ReferenceEquals(firstArg, secondArg))
-            {
-                return true;
-            }
-
-            // If one is null, but not both, return false.
-            if (ReferenceEquals(firstArg, null))
-            {
-                return false;
-            }
-            if (ReferenceEquals(secondArg, null))
-            {
-                return false;
-            }
-
-            return firstArg.Equals(secondArg);
-        }
-
-        public static bool operator !=(VideoProcessingPlugIn firstArg, VideoProcessingPlugIn secondArg)
-        {
-            return !(firstArg == secondArg);
-        }
-        #endregion
-
-        #region Interface Implementation
-        public bool Equals(VideoProcessingPlugIn other)
-        {
-            if (this.FileName == other.FileName && this.Revision == other.Revision)
-            {
-                return true;
-            }
-
-            return false;
-        }
-
-        public override bool Equals(object obj)
-        {
-            if (obj == null)
-            {
-                return false;
-            }
-
-            if (!(obj is VideoProcessingPlugIn))
-            {
-                return false;
-            }
-
-            return Equals(obj as VideoProcessingPlugIn);
-        }
-
-        public override int GetHashCode()
-        {
-            unchecked
-            {
-                int hash = 11;
-                hash = hash * 17 + FileName.GetHashCode();
-                hash = hash * 17 + Revision.GetHashCode();
-
-                return hash;
-            }
-        }
-        #endregion
     }
 }

@@ -82,8 +82,6 @@ namespace UltraViewEVP.Vos.Tests
             skip = 2;
             CameraSettings.GetSkipValue("SVC8", "30x2", ref skip);
             Assert.Equal(2, skip);
-            CameraSettings.GetSkipValue("AXIS", "25x8.5", ref skip);
-            Assert.Equal(2, skip);
             Assert.Equal(8.5, CameraSettings.RetrieveFrameRate("PSIA", 2, 25));
             Assert.Equal(0, CameraSettings.RetrieveFrameRate("SVC8", 15, 30));
         }

@@ -10,7 +10,10 @@ namespace UltraViewEVP.Vos.Tests
         [Fact]
         public void ExportWritesEveryPartOfTheConfiguration()
         {
-            VWRegistryNode caldaRo = Sample.Export(Sample.Load());
+            VwConfiguration configuration = Sample.Load();
+            StreamSource parking = configuration.VideoInputs[2].PrimaryStream;
+            parking.SlaveStreams.Add(new SlaveStream { Parent = parking, FrameRate = 6.5f });
+            VWRegistryNode caldaRo = Sample.Export(configuration);
 
             // Retention of 7 days in minutes.
             Assert.Equal("10080", Sample.Key(caldaRo, "File Eraser Service", "VideoMax"));
@@ -26,6 +29,11 @@ namespace UltraViewEVP.Vos.Tests
             Assert.Equal("0", Sample.Key(caldaRo, slave, "Master"));
             Assert.Equal("5101", Sample.Key(caldaRo, @"Surveillance Services\Sources\100", "Port"));
 
+            // The CIF alternate of an analog input streams two of the three scales.
+            VWRegistryNode alternateScales = caldaRo.FindSubNode(@"HKEY_LOCAL_MACHINE\SOFTWARE\CaldaRo\Surveillance Services\Access Manager\Video\Lobby" + PostfixValues.AlternatePostfix + @"\StreamingNodes");
+            Assert.Equal(2, alternateScales.SubNodes.Count);
+            Assert.Equal("144", alternateScales.SubNodes["1"].SubKeys["Height"].KeyValueStr);
+
             // The slave's storage, second on the disk, is filed under the slave's source id 100.
             string storage = @"Surveillance Services\Storage Manager\Sources\100\Storage\2";
             Assert.Equal("DVR1_DISK", Sample.Key(caldaRo, storage, "StorageSpaceId"));
@@ -40,6 +48,8 @@ namespace UltraViewEVP.Vos.Tests
             // The remote input takes the first remote id, above the local ones.
             Assert.Equal("remote-dvr.local", Sample.Key(caldaRo, @"Surveillance Services\Sources\501", "Address"));
             Assert.Equal("NETWORK", Sample.Key(caldaRo, @"Surveillance Services\Sources\501", "Type"));
+            // Its slave adds that id to its own port id 2 + 100.
+            Assert.Equal("Parking" + PostfixValues.SlavePostfix + "-1", Sample.Key(caldaRo, @"Surveillance Services\Sources\603", "Name"));
             Assert.Equal("5", Sample.Key(caldaRo, @"Surveillance Services\Storage Manager\Events\Panic\501\5", "StorageId"));
 
             Assert.Equal("DVR1_0", Sample.Key(caldaRo, @"Surveillance Services\Com Port Manager\Cameras\PTZCAMERA-0", "ComPortId"));

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UltraViewEVP.Configuration.Registry;
 using UltraViewEVP.Vos;
@@ -20,9 +21,17 @@ namespace UltraViewEVP.Vos.Tests
         public void ImportOfAnExportEqualsTheOriginal()
         {
             VwConfiguration original = LoadWithoutActivityDetection();
-            VwConfiguration imported = Sample.Import(Sample.Export(original));
+            // Tools and logs live in the registry only.
+            original.Device.ConfigurationTools = new List<ConfigurationTool> { new ConfigurationTool { Name = ConfigurationToolName.VideoAnalytics }, new ConfigurationTool { Name = ConfigurationToolName.CCS } };
+            original.Device.Logs = new List<Log> { new Log { Type = LogType.SYSLOG, Level = LogMessageLevel.ERROR | LogMessageLevel.WARNING } };
+            VWRegistryNode caldaRo = Sample.Export(original);
+            Assert.Equal("3", Sample.Key(caldaRo, @"Surveillance Services\Configuration Access\VideoAnalytics", "Id"));
+            Assert.Equal("10", Sample.Key(caldaRo, @"Log\SYSLOG", "Level"));
+
+            VwConfiguration imported = Sample.Import(caldaRo);
 
             Assert.True(imported == original);
+            Assert.Equal(LogMessageLevel.ERROR | LogMessageLevel.WARNING, imported.Device.Logs.Single(log => log.Type == LogType.SYSLOG).Level);
 
             VideoInput lobby = imported.VideoInputs[0];
             Assert.Equal("5.0", imported.ConfigurationToolVersion);
@@ -35,7 +44,7 @@ namespace UltraViewEVP.Vos.Tests
             Assert.Equal(original.Device.DiskSpace.Storages.Count, imported.Device.DiskSpace.Sources.Values.Sum(s => s.Storages.Count));
 
             string xml = Sample.Write(imported);
-            Assert.True(Sample.Read(xml) == original);
+            Assert.True(Sample.Read(xml) == LoadWithoutActivityDetection());
         }
 
         [Fact]
@@ -48,15 +57,22 @@ namespace UltraViewEVP.Vos.Tests
             VWRegistryNode sources = services.SubNodes["Storage Manager"].SubNodes["Sources"];
             sources.SubNodes["125"] = sources.SubNodes["100"];
             sources.SubNodes.Remove("100");
+            // Input 1 keeps no storage.
+            sources.SubNodes.Remove("1");
 
             VwConfiguration imported = Sample.Import(caldaRo);
 
             Assert.Equal(string.Empty, imported.ConfigurationToolVersion);
             string[] lobby = imported.VideoInputs[0].Recording.ReferencedStorages.Select(s => s.StreamIdentifier).ToArray();
             Assert.Equal(new[] { "Primary", "PrimaryDecimated_0" }, lobby);
-            Assert.Equal(new[] { "Primary" }, imported.VideoInputs[1].Recording.ReferencedStorages.Select(s => s.StreamIdentifier));
+            Assert.Null(imported.VideoInputs[1].Recording);
             Assert.Equal(StorageType.EVENT, imported.VideoInputs[2].Recording.ReferencedStorages.Single().StorageType);
             Assert.Empty(imported.VideoInputs[0].PrimaryStream.VideoProcessors);
+
+            // Without a storage no Recording element is written, so the XML reads back.
+            VwConfiguration reloaded = Sample.Read(Sample.Write(imported));
+            Assert.Equal(3, reloaded.VideoInputs.Count);
+            Assert.Null(reloaded.VideoInputs[1].Recording);
         }
     }
 }
