@@ -110,6 +110,17 @@ namespace UltraViewEVP.Vos
             return (double)(totalContinousSpace * 100) / Size; 
         }
 
+        /// <summary>
+        /// The alias key the disk is written under, which its storages name as StorageSpaceId.
+        /// </summary>
+        internal string AliasName
+        {
+            get
+            {
+                return ((Device)this.Parent).General.Name + "_DISK";
+            }
+        }
+
         #region IVwEntity Members
 
         [XmlIgnore]
@@ -145,7 +156,7 @@ namespace UltraViewEVP.Vos
                 VWRegistryNode diskRegistryNode = inRegistryNode.AddSubNode("Aliases");
                 // Parent must be a Device, otherwise the cast throws. The alias key is the device
                 // name plus "_DISK", and DeserializeRegistry matches Name against that key.
-                VWRegistryNode diskRecord = diskRegistryNode.AddSubNode(((Device)this.Parent).General.Name + "_DISK");
+                VWRegistryNode diskRecord = diskRegistryNode.AddSubNode(AliasName);
 
                 diskRecord.AddSubKey("HostId", ((Device)Parent).General.Name);
                 diskRecord.AddSubKey("Path", "d:\\");

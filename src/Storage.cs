@@ -190,7 +190,7 @@ namespace UltraViewEVP.Vos
                 string id = (diskSpace.Storages.IndexOf(this) + 1).ToString();
 
                 VWRegistryNode storageNode = inRegistryNode.AddSubNode("Sources").AddSubNode(sourceId).AddSubNode("Storage").AddSubNode(id);
-                storageNode.AddSubKey("StorageSpaceId", ((Device)diskSpace.Parent).General.Name + "_DISK");
+                storageNode.AddSubKey("StorageSpaceId", diskSpace.AliasName);
                 storageNode.AddSubKey("SessionName", recordedStream.GetSessionName(slaveStream));
                 storageNode.AddSubKey("Id", id);
                 storageNode.AddSubKey("Size", (int)Size);

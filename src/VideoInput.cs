@@ -231,9 +231,9 @@ namespace UltraViewEVP.Vos
                 VWRegistryNode servicesNode = inRegistryNode.SubNodes["Surveillance Services"];
                 // A local input's streams write into their Access Manager entries, which have to
                 // exist first.
-                foreach (StreamSource stream in Streams)
+                if (data.Address == "localhost")
                 {
-                    if (data.Address == "localhost")
+                    foreach (StreamSource stream in Streams)
                     {
                         servicesNode.SubNodes["Access Manager"].AddSubNode("Video").AddSubNode(stream.GetSessionName(null));
                     }
