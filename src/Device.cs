@@ -719,22 +719,22 @@ namespace UltraViewEVP.Vos {
             return Equals(obj as Device);
         }
         /// <summary>
-        /// Combines member hashes with factor 17 from seed 11. Null lists and a null DiskSpace are
-        /// skipped rather than hashed.
+        /// Combines member hashes with factor 17 from seed 11. Lists are hashed by their items, as
+        /// Equals compares them. Null lists and a null DiskSpace are skipped rather than hashed.
         /// </summary>
         public override int GetHashCode() {
             int hash = 11;
             if(ConfigurationTools != null) {
-                hash = hash * 17 + this.ConfigurationTools.GetHashCode();
+                hash = hash * 17 + Comparers.GetContentHashCode(this.ConfigurationTools);
             }
             if(DigitalInputs != null) {
-                hash = hash * 17 + this.DigitalInputs.GetHashCode();
+                hash = hash * 17 + Comparers.GetContentHashCode(this.DigitalInputs);
             }
             if(DigitalOutputs != null) {
-                hash = hash * 17 + this.DigitalOutputs.GetHashCode();
+                hash = hash * 17 + Comparers.GetContentHashCode(this.DigitalOutputs);
             }
             if(SerialPorts != null) {
-                hash = hash * 17 + this.SerialPorts.GetHashCode();
+                hash = hash * 17 + Comparers.GetContentHashCode(this.SerialPorts);
             }
             if(this.DiskSpace != null) {
                 hash = hash * 17 + this.DiskSpace.GetHashCode();

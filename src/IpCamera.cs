@@ -282,7 +282,7 @@ namespace UltraViewEVP.Vos
             hash = (hash * 17) + Address.GetHashCode();
             hash = (hash * 17) + Family.GetHashCode();
             hash = (hash * 17) + Manufacturer.GetHashCode();
-            hash = (hash * 17) + Model.GetHashCode();
+            hash = (hash * 17) + (Model == null ? 0 : Model.GetHashCode());
             hash = (hash * 17) + Password.GetHashCode();
             hash = (hash * 17) + Username.GetHashCode();
             return hash;

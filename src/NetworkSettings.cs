@@ -257,7 +257,10 @@ namespace UltraViewEVP.Vos
                 string[] splittedNtpServers = inRegistryNode.SubKeys["NtpServer"].KeyValueStr.Split(' ');
                 foreach (string server in splittedNtpServers)
                 {
-                    ntpServers.Add(server.Trim());
+                    if (server.Trim().Length > 0)
+                    {
+                        ntpServers.Add(server.Trim());
+                    }
                 }
             }
 
@@ -355,7 +358,7 @@ namespace UltraViewEVP.Vos
 
         public override bool Equals(object obj)
         {
-            if (obj == null) { return false; }
+            if (!(obj is NetworkSettings)) { return false; }
 
             return Equals(obj as NetworkSettings);
         }
@@ -363,14 +366,14 @@ namespace UltraViewEVP.Vos
         public override int GetHashCode()
         {
             int rValue = 11;
-            rValue = rValue * 17 + Address.GetHashCode();
+            rValue = rValue * 17 + (DhcpEnabled ? 0 : Address.GetHashCode());
             rValue = rValue * 17 + DefaultGateway.GetHashCode();
             rValue = rValue * 17 + DhcpEnabled.GetHashCode();
-            rValue = rValue * 17 + DnsServers.GetHashCode();
+            rValue = rValue * 17 + (DhcpEnabled ? 0 : Comparers.GetContentHashCode(DnsServers));
             rValue = rValue * 17 + IpFragmentationEnabled.GetHashCode();
             rValue = rValue * 17 + MTUsize.GetHashCode();
-            rValue = rValue * 17 + Netmask.GetHashCode();
-            rValue = rValue * 17 + NtpServers.GetHashCode();
+            rValue = rValue * 17 + (DhcpEnabled ? 0 : Netmask.GetHashCode());
+            rValue = rValue * 17 + Comparers.GetContentHashCode(NtpServers);
             rValue = rValue * 17 + QOSparameters.GetHashCode();
             rValue = rValue * 17 + Snmp.GetHashCode();
             rValue = rValue * 17 + TunnelPort.GetHashCode();

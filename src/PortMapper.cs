@@ -171,6 +171,10 @@ namespace UltraViewEVP.Vos
         public static int GetTcpPort(int startupPort, int inputIndex, int decimatedIndex, bool isAlternate)
         {
             int tcpPort = GetTcpPort(startupPort, inputIndex, isAlternate);
+            if (tcpPort == -1)
+            {
+                return -1;
+            }
 
 		    // Each secondary level adds 100, which matches one main/alternate block pair. With
 		    // startup 5001, input 3, alternate and decimated 1, the port is 5001+3+50+200 = 5254.
@@ -181,9 +185,8 @@ namespace UltraViewEVP.Vos
 
         public static int GetTcpPort(int startupPort, int inputIndex, bool isAlternate)
         {
-            // Returns -1 for an index outside 0..Nports. In the overload above, the 100-step is
-            // still added to that -1.
-            if (inputIndex < 0 || inputIndex > Nports)
+            // Returns -1 for an index outside 0..Nports - 1, and so does the overload above.
+            if (inputIndex < 0 || inputIndex >= Nports)
             {
                 return -1;
             }
@@ -203,7 +206,7 @@ namespace UltraViewEVP.Vos
         {
 		    int portId = inputIndex;
 		
-		    if (inputIndex<0 || inputIndex>Nports)
+		    if (inputIndex<0 || inputIndex>=Nports)
 		    {
 			    return -1;
 		    }
@@ -222,6 +225,10 @@ namespace UltraViewEVP.Vos
 		    int portId = 0;
     		
 		    portId = CalculateVideoPortId(inputIndex, isAlternate);
+            if (portId == -1)
+            {
+                return -1;
+            }
     		
 		    // The same 100-per-level layout as GetTcpPort, with ids counted from 0 instead of a
 		    // startup port.

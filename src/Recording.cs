@@ -196,6 +196,13 @@ namespace UltraViewEVP.Vos
             // The document serves only as a factory for the nodes handed to Storage.
             var document = new XmlDocument();
 
+            // An empty element holds no storage and has no end tag to stop at.
+            if (reader.IsEmptyElement)
+            {
+                reader.Read();
+                return;
+            }
+
             // Each child element of Recording becomes one Storage, built from an element node with
             // the same name.
             while (reader.Read())
@@ -384,7 +391,7 @@ namespace UltraViewEVP.Vos
 
             if (this.ReferencedStorages != null)
             {
-                hash = (hash * 17) + this.ReferencedStorages.GetHashCode();
+                hash = (hash * 17) + Comparers.GetContentHashCode(this.ReferencedStorages);
             }
 
             return hash;

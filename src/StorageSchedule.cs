@@ -92,6 +92,11 @@ namespace UltraViewEVP.Vos
 
         public bool Equals(StorageSchedule other)
         {
+            if (ReferenceEquals(other, null))
+            {
+                return false;
+            }
+
             bool result = true;
 
             // Both maps null counts as equal. Only one of them null counts as unequal.
@@ -133,7 +138,7 @@ namespace UltraViewEVP.Vos
         public override int GetHashCode()
         {
             int hash = 11;
-            hash = (hash * 17) + DaySchedule.GetHashCode();
+            hash = (hash * 17) + Comparers.GetContentHashCode(DaySchedule == null ? null : DaySchedule.Values);
             return hash;
         }
 

@@ -138,11 +138,11 @@ namespace UltraViewEVP.Vos
         }
 
         /// <summary>
-        /// Each dictionary holds at most this stream's id, keyed by the stream itself.
+        /// Each dictionary holds at most this stream's id, keyed by the stream itself as a reference.
         /// </summary>
-        private Dictionary<StreamSource, int> portIdsAnalog = new Dictionary<StreamSource, int>();
+        private Dictionary<StreamSource, int> portIdsAnalog = new Dictionary<StreamSource, int>(ReferenceEqualityComparer.Instance);
 
-        private Dictionary<StreamSource, int> portIdsIp = new Dictionary<StreamSource, int>();
+        private Dictionary<StreamSource, int> portIdsIp = new Dictionary<StreamSource, int>(ReferenceEqualityComparer.Instance);
 
         #endregion internally used fields
 
@@ -481,12 +481,12 @@ namespace UltraViewEVP.Vos
 
                 if (SlaveStreams != null)
                 {
-                    hash = hash * 17 + SlaveStreams.GetHashCode();
+                    hash = hash * 17 + Comparers.GetContentHashCode(SlaveStreams);
                 }
 
                 if (VideoProcessors != null)
                 {
-                    hash = hash * 17 + VideoProcessors.GetHashCode();
+                    hash = hash * 17 + Comparers.GetContentHashCode(VideoProcessors);
                 }
                 return hash;
             }
@@ -802,8 +802,7 @@ namespace UltraViewEVP.Vos
             {
                 // Port ids are cached per stream and handed out once from the configuration's
                 // counters. Calling this assigns a new number, so calling order decides numbering.
-                // The cache is keyed by this object's value hash, which covers the compared
-                // fields, so the id is found again only while those fields are unchanged.
+                // The cache is keyed by this object itself, so edits to its fields keep the id.
                 if (portIdsIp.ContainsKey(this))
                 {
                     res = portIdsIp[this];
@@ -836,9 +835,8 @@ namespace UltraViewEVP.Vos
 
         internal void AddActivityDetection()
         {
-            // This uses the value equality defined above, so any stream whose compared fields
-            // match the alternate stream counts as alternate.
-            bool alternate = this == ((VideoInput)Parent).AlternateStream;
+            // Only the alternate stream itself counts as alternate, whatever its settings.
+            bool alternate = object.ReferenceEquals(this, ((VideoInput)Parent).AlternateStream);
 
             activityDetection = new VideoProcessor();
             // The name ends in the 1-based input index; for example, index 0 gives "_1".
@@ -1149,16 +1147,14 @@ namespace UltraViewEVP.Vos
             CreateEncoderNodes(inRegistryNode, slaveStream);
             CreateStreamingNodes(inRegistryNode, slaveStream);
 
-            // VideoProcessors is dereferenced here whenever activity detection is off, so it needs
-            // to be set before this runs.
-            if (((VideoInput)Parent).Data.ActivityDetectionEnabled || VideoProcessors.Count != 0)
+            // A stream without a processor list, as an analog one may be, has no processors.
+            if (((VideoInput)Parent).Data.ActivityDetectionEnabled || (VideoProcessors != null && VideoProcessors.Count != 0))
             {
-                // Plugin nodes are written only for the primary stream's master entry. The == used
-                // here is the value comparison defined above.
-                if (this == ((VideoInput)Parent).PrimaryStream && slaveStream == null)
+                // Plugin nodes are written only for the primary stream's master entry.
+                if (object.ReferenceEquals(this, ((VideoInput)Parent).PrimaryStream) && slaveStream == null)
                 {
                     VWRegistryNode accessManagerPNode = inRegistryNode.AddSubNode("PluginNodes");
-                    if (VideoProcessors.Count != 0)
+                    if (VideoProcessors != null && VideoProcessors.Count != 0)
                     {
                         foreach (VideoProcessor ad in VideoProcessors)
                         {
@@ -1414,8 +1410,8 @@ namespace UltraViewEVP.Vos
                 VWRegistryNode streamingNode1 = streamingNodes.AddSubNode("0");
                 streamingNode1.AddSubKey("FpsNumerator", fpsNum);
                 streamingNode1.AddSubKey("FpsDenominator", fpsDen);
-                streamingNode1.AddSubKey("Width", resolution.Width);
-                streamingNode1.AddSubKey("Height", resolution.Height);
+                streamingNode1.AddSubKey("Width", (slaveStream == null ? resolution : slaveStream.Resolution).Width);
+                streamingNode1.AddSubKey("Height", (slaveStream == null ? resolution : slaveStream.Resolution).Height);
                 return;
             }
             List<int> sizes = new List<int>();
@@ -1670,6 +1666,10 @@ namespace UltraViewEVP.Vos
         /// <returns><see cref="bool"/></returns>
         private bool VideoProccessorsHaveActivityDetection()
         {
+            if (VideoProcessors == null)
+            {
+                return false;
+            }
             foreach (VideoProcessor vp in VideoProcessors)
             {
                 if (vp.ProcessingType == VideoProcessingType.Ad)

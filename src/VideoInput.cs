@@ -86,7 +86,7 @@ namespace UltraViewEVP.Vos
         }
 
         /// <summary>
-        /// Null when nothing is recorded: an empty Recording element does not read back.
+        /// Null when nothing is recorded.
         /// </summary>
         [XmlElement("Recording")]
         public Recording Recording

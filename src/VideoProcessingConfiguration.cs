@@ -55,8 +55,8 @@ namespace UltraViewEVP.Vos
                 VWRegistryNode subNode = fileNode.AddSubNode(fileInfo.Name);
                 subNode.AddSubKey("Revision", Revision);
                 subNode.AddSubKey("Size", (int)fileInfo.Length);
-                FileStream fs = new FileStream(fileInfo.FullName, FileMode.Open, FileAccess.Read);
-                StreamReader reader = new StreamReader(fs);
+                using FileStream fs = new FileStream(fileInfo.FullName, FileMode.Open, FileAccess.Read);
+                using StreamReader reader = new StreamReader(fs);
                 string fileContent = reader.ReadToEnd();
                 // The hash covers the text after it is decoded and then re-encoded with
                 // Encoding.Default, not the raw bytes on disk.

@@ -232,7 +232,7 @@ namespace UltraViewEVP.Vos
             int hash = 11;
             hash = hash * 17 + Device.GetHashCode();
             hash = hash * 17 + ConfigurationToolVersion.GetHashCode();
-            hash = hash * 17 + VideoInputs.GetHashCode();
+            hash = hash * 17 + Comparers.GetContentHashCode(VideoInputs);
             return hash;
         }
         #endregion

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using UltraViewEVP.Configuration.Registry;
 using UltraViewEVP.Vos;
 using Xunit;
@@ -13,7 +14,23 @@ namespace UltraViewEVP.Vos.Tests
             VwConfiguration configuration = Sample.Load();
             StreamSource parking = configuration.VideoInputs[2].PrimaryStream;
             parking.SlaveStreams.Add(new SlaveStream { Parent = parking, FrameRate = 6.5f });
+            // An analog stream may hold no processor list at all.
+            configuration.VideoInputs[0].AlternateStream.VideoProcessors = null;
+            // The alternate stream of input 1 takes the primary's settings; it stays the alternate.
+            VideoInput entrance = configuration.VideoInputs[1];
+            entrance.AlternateStream.Resolution = entrance.PrimaryStream.Resolution;
+            entrance.AlternateStream.Bandwidth = entrance.PrimaryStream.Bandwidth;
+            entrance.AlternateStream.FrameRate = entrance.PrimaryStream.FrameRate;
+            entrance.RebuildHierarchy();
+            // The configuration file is read from a folder of this test's own and closed again.
+            string folder = Directory.CreateTempSubdirectory().FullName;
+            File.Copy(Path.Combine(Sample.DataFolder, "LobbyCounter.xml"), Path.Combine(folder, "LobbyCounter.xml"));
+            configuration.FileList[0].DirectoryPath = folder;
             VWRegistryNode caldaRo = Sample.Export(configuration);
+            using (new FileStream(Path.Combine(folder, "LobbyCounter.xml"), FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            {
+            }
+            Directory.Delete(folder, true);
 
             // Retention of 7 days in minutes.
             Assert.Equal("10080", Sample.Key(caldaRo, "File Eraser Service", "VideoMax"));

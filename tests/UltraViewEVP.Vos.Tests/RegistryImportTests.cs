@@ -69,7 +69,7 @@ namespace UltraViewEVP.Vos.Tests
             Assert.Equal(StorageType.EVENT, imported.VideoInputs[2].Recording.ReferencedStorages.Single().StorageType);
             Assert.Empty(imported.VideoInputs[0].PrimaryStream.VideoProcessors);
 
-            // Without a storage no Recording element is written, so the XML reads back.
+            // Without a storage no Recording element is written, and none is read back.
             VwConfiguration reloaded = Sample.Read(Sample.Write(imported));
             Assert.Equal(3, reloaded.VideoInputs.Count);
             Assert.Null(reloaded.VideoInputs[1].Recording);

@@ -50,6 +50,24 @@ namespace UltraViewEVP.Vos.Tests
             Assert.Equal(saved, Sample.Write(reloaded));
             Assert.True(reloaded == original);
             Assert.Equal(original, reloaded);
+            // Equal parts hash alike, lists, schedules and cameras without a model included.
+            Assert.Equal(original.GetHashCode(), reloaded.GetHashCode());
+            Assert.Equal(lobby.Recording.GetHashCode(), reloaded.VideoInputs[0].Recording.GetHashCode());
+            Assert.Equal(decimated.Schedule.GetHashCode(), reloaded.VideoInputs[0].Recording.ReferencedStorages.Single(s => s.StreamIdentifier == "PrimaryDecimated_0").Schedule.GetHashCode());
+            VwConfiguration withoutModel = Sample.Read(saved.Replace("<Model>P1344</Model>", ""));
+            Assert.Equal(withoutModel.GetHashCode(), Sample.Read(Sample.Write(withoutModel)).GetHashCode());
+            // Under DHCP the address takes no part.
+            original.Device.Network.DhcpEnabled = reloaded.Device.Network.DhcpEnabled = true;
+            reloaded.Device.Network.Address = "dhcp-given.local";
+            Assert.Equal(original.Device.Network, reloaded.Device.Network);
+            Assert.Equal(original.Device.Network.GetHashCode(), reloaded.Device.Network.GetHashCode());
+
+            // A recording without storages is written as an empty element and read back as one.
+            reloaded.VideoInputs[1].Recording = new Recording();
+            VwConfiguration emptyRecording = Sample.Read(Sample.Write(reloaded));
+            Assert.Equal(3, emptyRecording.VideoInputs.Count);
+            Assert.Empty(emptyRecording.VideoInputs[1].Recording.ReferencedStorages);
+            Assert.True(emptyRecording.VideoInputs[2].Recording == original.VideoInputs[2].Recording);
         }
 
         [Fact]
