@@ -166,10 +166,10 @@ namespace UltraViewEVP.Vos {
                 BuildGeneralDvrInfo(inRegistryNode);
 
                 if (ConfigurationTools != null && configurationTools.Count > 0) {
-                    VWRegistryNode confWec;
-                    confWec = inRegistryNode.SubNodes["Surveillance Services"].AddSubNode("Configuration Access");
+                    VWRegistryNode configurationAccess;
+                    configurationAccess = inRegistryNode.SubNodes["Surveillance Services"].AddSubNode("Configuration Access");
                     foreach (ConfigurationTool configTool in configurationTools) {
-                        configTool.SerializeRegistry(confWec);
+                        configTool.SerializeRegistry(configurationAccess);
                     }
                 }
                 VWRegistryNode storageManager = inRegistryNode.SubNodes["Surveillance Services"].AddSubNode("Storage Manager");
@@ -181,11 +181,11 @@ namespace UltraViewEVP.Vos {
                 VWRegistryNode networkInterfaces = inRegistryNode.SubNodes["Surveillance Services"].AddSubNode("Network Interfaces");
                 // A single network interface is written, named by the configured
                 // DefaultInterfaceId, with all of its values taken from defaults.
-                VWRegistryNode tmpvwNodevr = networkInterfaces.AddSubNode(VWRegistry.GetDefault(VWRegistry.Section.NetworkInterfaceConfiguration, "DefaultInterfaceId"));
-                tmpvwNodevr.AddSubKey("Default", int.Parse(VWRegistry.GetDefault(VWRegistry.Section.NetworkInterfaceConfiguration, "Default")));
-                tmpvwNodevr.AddSubKey("Interface", int.Parse(VWRegistry.GetDefault(VWRegistry.Section.NetworkInterfaceConfiguration, "Interface")));
-                tmpvwNodevr.AddSubKey("Typeof", VWRegistry.GetDefault(VWRegistry.Section.NetworkInterfaceConfiguration, "Typeof"));
-                tmpvwNodevr.AddSubKey("Mtu", int.Parse(VWRegistry.GetDefault(VWRegistry.Section.NetworkInterfaceConfiguration, "Mtu")));
+                VWRegistryNode networkInterface = networkInterfaces.AddSubNode(VWRegistry.GetDefault(VWRegistry.Section.NetworkInterfaceConfiguration, "DefaultInterfaceId"));
+                networkInterface.AddSubKey("Default", int.Parse(VWRegistry.GetDefault(VWRegistry.Section.NetworkInterfaceConfiguration, "Default")));
+                networkInterface.AddSubKey("Interface", int.Parse(VWRegistry.GetDefault(VWRegistry.Section.NetworkInterfaceConfiguration, "Interface")));
+                networkInterface.AddSubKey("Typeof", VWRegistry.GetDefault(VWRegistry.Section.NetworkInterfaceConfiguration, "Typeof"));
+                networkInterface.AddSubKey("Mtu", int.Parse(VWRegistry.GetDefault(VWRegistry.Section.NetworkInterfaceConfiguration, "Mtu")));
                 inRegistryNode.SubNodes["Surveillance Services"].AddSubNode("Video Processing Manager");
                 BuildDigitalIOManager(inRegistryNode);
                 BuildComPortManager(inRegistryNode);
@@ -201,25 +201,25 @@ namespace UltraViewEVP.Vos {
         public void DeserializeRegistry(UltraViewEVP.Configuration.Registry.VWRegistryNode inRegistryNode) {
             // The Surveillance Services node and its Id, Model and "Access Manager" entries are
             // read without a presence check. Only the optional sections further down are guarded.
-            VWRegistryNode tmpVwRn = inRegistryNode.FindSubNode(RegistryRoot);
+            VWRegistryNode servicesNode = inRegistryNode.FindSubNode(RegistryRoot);
             general = new DeviceInformation();
-            general.Name = tmpVwRn.SubKeys["Id"].KeyValueStr;
+            general.Name = servicesNode.SubKeys["Id"].KeyValueStr;
 
             //We need the video standard to fetch back the appropriate camera name.
             string videoStandard = string.Empty;
 
             // Only the first camera's Format is used. With no cameras videoStandard stays empty,
             // which TranslateXmlModelName treats like any format other than NTSC_M.
-            if (tmpVwRn.SubNodes["Access Manager"].SubNodes.ContainsKey("Video")) {
-                foreach (KeyValuePair<string, VWRegistryNode> camera in tmpVwRn.SubNodes["Access Manager"].SubNodes["Video"].SubNodes) {
+            if (servicesNode.SubNodes["Access Manager"].SubNodes.ContainsKey("Video")) {
+                foreach (KeyValuePair<string, VWRegistryNode> camera in servicesNode.SubNodes["Access Manager"].SubNodes["Video"].SubNodes) {
                     videoStandard = camera.Value.SubKeys["Format"].KeyValueStr;
                     break;
                 }
             }
 
-            general.Model = TranslateXmlModelName(tmpVwRn.SubKeys["Model"].KeyValueStr, videoStandard);
-            general.VosVersion = VWRegistryKey.GetKeyStrValue(tmpVwRn, "VosVersion");
-            general.TimeZone = VWRegistryKey.GetKeyStrValue(tmpVwRn, "TimeZone");
+            general.Model = TranslateXmlModelName(servicesNode.SubKeys["Model"].KeyValueStr, videoStandard);
+            general.VosVersion = VWRegistryKey.GetKeyStrValue(servicesNode, "VosVersion");
+            general.TimeZone = VWRegistryKey.GetKeyStrValue(servicesNode, "TimeZone");
             general.AutoDelete = new AutoDeleteService();
             // The standalone File Eraser Service tree is preferred, with the copy nested under
             // Surveillance Services as a fallback. If neither exists, AutoDelete keeps a new
@@ -233,9 +233,9 @@ namespace UltraViewEVP.Vos {
         
             // Lists are created only when their section exists, so an absent section leaves the
             // list null rather than empty. Equals treats null and empty lists differently.
-            if (tmpVwRn.SubNodes.ContainsKey("Configuration Access")) {
+            if (servicesNode.SubNodes.ContainsKey("Configuration Access")) {
                 configurationTools = new List<ConfigurationTool>();
-                foreach (KeyValuePair<string, VWRegistryNode> config in tmpVwRn.SubNodes["Configuration Access"].SubNodes) {
+                foreach (KeyValuePair<string, VWRegistryNode> config in servicesNode.SubNodes["Configuration Access"].SubNodes) {
                     ConfigurationTool tmpConfTool = new ConfigurationTool();
                     tmpConfTool.Parent = this;
                     tmpConfTool.DeserializeRegistry(config.Value);
@@ -259,12 +259,12 @@ namespace UltraViewEVP.Vos {
             // compares against Network.Address.
             network = new NetworkSettings();
             network.Parent = this;
-            network.DeserializeRegistry(tmpVwRn);
+            network.DeserializeRegistry(servicesNode);
         
             // Each alias replaces diskSpace with a new DiskSpace named after it, and every one of
             // them reads the same Storage Manager node.
-            if (tmpVwRn.SubNodes.ContainsKey("Storage Manager")) {
-                VWRegistryNode storageManagerNode = tmpVwRn.SubNodes["Storage Manager"];
+            if (servicesNode.SubNodes.ContainsKey("Storage Manager")) {
+                VWRegistryNode storageManagerNode = servicesNode.SubNodes["Storage Manager"];
                 if (storageManagerNode.SubNodes.ContainsKey("Aliases")) {
                     foreach (KeyValuePair<string, VWRegistryNode> alias in storageManagerNode.SubNodes["Aliases"].SubNodes) {
                         diskSpace = new DiskSpace();
@@ -279,15 +279,15 @@ namespace UltraViewEVP.Vos {
             // writes for an empty list: both keys equal and starting with this device's address or
             // localhost at port 4444. A default pair leaves EventManagers unset, so the next
             // serialization writes the defaults again.
-            if (tmpVwRn.SubKeys.ContainsKey("EventManager") && tmpVwRn.SubKeys.ContainsKey("EventManagers")) {
-                string vw_eventMngs = tmpVwRn.SubKeys["EventManagers"].KeyValueStr;
-                string ou_eventMng = tmpVwRn.SubKeys["EventManager"].KeyValueStr;
+            if (servicesNode.SubKeys.ContainsKey("EventManager") && servicesNode.SubKeys.ContainsKey("EventManagers")) {
+                string eventManagersValue = servicesNode.SubKeys["EventManagers"].KeyValueStr;
+                string eventManagerValue = servicesNode.SubKeys["EventManager"].KeyValueStr;
                 char[] eventManagersSplit = new char[]{' ', ';', ','};
-                if((vw_eventMngs.CompareTo(ou_eventMng) != 0) 
-                    || ((!ou_eventMng.StartsWith(Network.Address + ":4444"))
-                    && (!ou_eventMng.StartsWith("localhost:4444")))) {
+                if((eventManagersValue.CompareTo(eventManagerValue) != 0) 
+                    || ((!eventManagerValue.StartsWith(Network.Address + ":4444"))
+                    && (!eventManagerValue.StartsWith("localhost:4444")))) {
                     EventManagers = new Collection<EventManager>();
-                    foreach(string evtMng in vw_eventMngs.Split(eventManagersSplit)) {
+                    foreach(string evtMng in eventManagersValue.Split(eventManagersSplit)) {
                         char[] evtMngSplit = new char[] { ':', '@' };
                         string[] evtSplit = evtMng.Split(evtMngSplit);
                         EventManager currentEvtManager = new EventManager();
@@ -304,9 +304,9 @@ namespace UltraViewEVP.Vos {
                 }
             }
 
-            if (tmpVwRn.SubNodes.ContainsKey("Com Port Manager") && tmpVwRn.SubNodes["Com Port Manager"].SubNodes.ContainsKey("Ports")) {
+            if (servicesNode.SubNodes.ContainsKey("Com Port Manager") && servicesNode.SubNodes["Com Port Manager"].SubNodes.ContainsKey("Ports")) {
                 serialPorts = new List<SerialPort>();
-                foreach (KeyValuePair<string, VWRegistryNode> port in tmpVwRn.SubNodes["Com Port Manager"].SubNodes["Ports"].SubNodes) {
+                foreach (KeyValuePair<string, VWRegistryNode> port in servicesNode.SubNodes["Com Port Manager"].SubNodes["Ports"].SubNodes) {
                     SerialPort p = new SerialPort();
                     p.Parent = this;
                     p.DeserializeRegistry(port.Value);
@@ -314,9 +314,9 @@ namespace UltraViewEVP.Vos {
                 }
             }
 
-            if (tmpVwRn.SubNodes.ContainsKey("Digital I/O Manager") && tmpVwRn.SubNodes["Digital I/O Manager"].SubNodes.ContainsKey("Relay Outputs")) {
+            if (servicesNode.SubNodes.ContainsKey("Digital I/O Manager") && servicesNode.SubNodes["Digital I/O Manager"].SubNodes.ContainsKey("Relay Outputs")) {
                 digitalOutputs = new List<DigitalOutput>();
-                foreach (KeyValuePair<string, VWRegistryNode> doutput in tmpVwRn.SubNodes["Digital I/O Manager"].SubNodes["Relay Outputs"].SubNodes) {
+                foreach (KeyValuePair<string, VWRegistryNode> doutput in servicesNode.SubNodes["Digital I/O Manager"].SubNodes["Relay Outputs"].SubNodes) {
                     DigitalOutput p = new DigitalOutput();
                     p.Parent = this;
                     p.DeserializeRegistry(doutput.Value);
@@ -324,9 +324,9 @@ namespace UltraViewEVP.Vos {
                 }
             }
 
-            if (tmpVwRn.SubNodes.ContainsKey("Digital I/O Manager") && tmpVwRn.SubNodes["Digital I/O Manager"].SubNodes.ContainsKey("Digital Inputs")) {
+            if (servicesNode.SubNodes.ContainsKey("Digital I/O Manager") && servicesNode.SubNodes["Digital I/O Manager"].SubNodes.ContainsKey("Digital Inputs")) {
                 digitalInputs = new List<DigitalInput>();
-                foreach (KeyValuePair<string, VWRegistryNode> dinput in tmpVwRn.SubNodes["Digital I/O Manager"].SubNodes["Digital Inputs"].SubNodes) {
+                foreach (KeyValuePair<string, VWRegistryNode> dinput in servicesNode.SubNodes["Digital I/O Manager"].SubNodes["Digital Inputs"].SubNodes) {
                     DigitalInput p = new DigitalInput();
                     p.Parent = this;
                     p.DeserializeRegistry(dinput.Value);

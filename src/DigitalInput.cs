@@ -21,25 +21,25 @@ namespace UltraViewEVP.Vos
         {
             try
             {
-                VWRegistryNode EioUdpRegistryNode = inRegistryNode.AddSubNode(Name);
-                EioUdpRegistryNode.AddSubKey("DebugFlags", Int32.Parse(VWRegistry.GetDefault(VWRegistry.Section.DIO_UDP, "DebugFlags")));
-                EioUdpRegistryNode.AddSubKey("DeviceType", LineType.ToString());
-                EioUdpRegistryNode.AddSubKey("GoingLowEvent", EventName);
-                EioUdpRegistryNode.AddSubKey("HostId", ((Device)this.Parent).General.Name);
+                VWRegistryNode digitalInputRegistryNode = inRegistryNode.AddSubNode(Name);
+                digitalInputRegistryNode.AddSubKey("DebugFlags", Int32.Parse(VWRegistry.GetDefault(VWRegistry.Section.DIO_UDP, "DebugFlags")));
+                digitalInputRegistryNode.AddSubKey("DeviceType", LineType.ToString());
+                digitalInputRegistryNode.AddSubKey("GoingLowEvent", EventName);
+                digitalInputRegistryNode.AddSubKey("HostId", ((Device)this.Parent).General.Name);
                 if (LineType == DigitalLineType.DIO_USB)
                 {
-                    EioUdpRegistryNode.AddSubKey("Line", ((Device)this.Parent).DigitalOutputs.Count + Index + 1);
-                    EioUdpRegistryNode.AddSubKey("LineNumber", 0);
+                    digitalInputRegistryNode.AddSubKey("Line", ((Device)this.Parent).DigitalOutputs.Count + Index + 1);
+                    digitalInputRegistryNode.AddSubKey("LineNumber", 0);
                 }
                 else
                 {
-                    EioUdpRegistryNode.AddSubKey("Line", 0);
-                    EioUdpRegistryNode.AddSubKey("LineNumber", Index + 1);
+                    digitalInputRegistryNode.AddSubKey("Line", 0);
+                    digitalInputRegistryNode.AddSubKey("LineNumber", Index + 1);
                 }
-                EioUdpRegistryNode.AddSubKey("PollInterval", Int32.Parse(VWRegistry.GetDefault(VWRegistry.Section.DIO_IN, "PollInterval")));
+                digitalInputRegistryNode.AddSubKey("PollInterval", Int32.Parse(VWRegistry.GetDefault(VWRegistry.Section.DIO_IN, "PollInterval")));
                 // Each input's TCP port is the configured base plus Index.
-                EioUdpRegistryNode.AddSubKey("TcpPort", Index + Int32.Parse(VWRegistry.GetDefault(VWRegistry.Section.DIO_IN, "TcpPort")));
-                EioUdpRegistryNode.AddSubKey("UsbLocation", VWRegistry.GetDefault(VWRegistry.Section.DIO_IN, "UsbLocation"));
+                digitalInputRegistryNode.AddSubKey("TcpPort", Index + Int32.Parse(VWRegistry.GetDefault(VWRegistry.Section.DIO_IN, "TcpPort")));
+                digitalInputRegistryNode.AddSubKey("UsbLocation", VWRegistry.GetDefault(VWRegistry.Section.DIO_IN, "UsbLocation"));
                 
             }
             catch (Exception ex)

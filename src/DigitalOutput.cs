@@ -32,9 +32,9 @@ namespace UltraViewEVP.Vos
                 digitalOutputRegistryNode.AddSubKey("LineNumber", Index + 1);
                 digitalOutputRegistryNode.AddSubKey("TcpPort", Index + Int32.Parse(VWRegistry.GetDefault(VWRegistry.Section.DIO_USB, "TcpPort")));
                 digitalOutputRegistryNode.AddSubKey("UsbLocation", VWRegistry.GetDefault(VWRegistry.Section.DIO_USB, "UsbLocation"));
-                VWRegistryNode meventsRegistryNode = digitalOutputRegistryNode.AddSubNode("Events");
+                VWRegistryNode eventsRegistryNode = digitalOutputRegistryNode.AddSubNode("Events");
                 // EventName becomes a sub-node key, so it must be set before serialization.
-                VWRegistryNode eventRegistryNode = meventsRegistryNode.AddSubNode(EventName);
+                VWRegistryNode eventRegistryNode = eventsRegistryNode.AddSubNode(EventName);
                 eventRegistryNode.AddSubKey("ActionTime", Int32.Parse(VWRegistry.GetDefault(VWRegistry.Section.DIO_USB, "ActionTime")));
                 eventRegistryNode.AddSubKey("ActionType", VWRegistry.GetDefault(VWRegistry.Section.DIO_USB, "ActionType"));
                 eventRegistryNode.AddSubKey("Id", (Index + 1).ToString());

@@ -35,20 +35,20 @@ namespace UltraViewEVP.Vos
         public static int CalculateVideoInputIndexFromId(int portId)
         {
 	        // Port ids use 501 as their base rather than the configured startup port.
-	        int m_videoStartupPort = 501;
-            if (portId > m_videoStartupPort + VideoPortsSpace)
+	        int portIdBase = 501;
+            if (portId > portIdBase + VideoPortsSpace)
             {
                 portId = portId - VideoPortsSpace;
             }
 
             // After folding, ids up to 1000 above the base are accepted here, unlike the tcp-port
             // methods, which allow only 500.
-            if (portId < m_videoStartupPort || portId > m_videoStartupPort + 1000)
+            if (portId < portIdBase || portId > portIdBase + 1000)
 		    {
 			    return -1;
 		    }
 
-            return (portId - m_videoStartupPort) % Nports;
+            return (portId - portIdBase) % Nports;
         }
 
         public static int CalculateDecimatedStreamIndex(int tcpPort)
@@ -76,20 +76,20 @@ namespace UltraViewEVP.Vos
         /// </summary>
         public static bool IsPortIdLocal(int portId)
         {
-            int m_videoStartupPort = 501;
+            int portIdBase = 501;
             // Keeps the unfolded id, since the local test must use the value before the 500 shift.
             int localPortID = portId;
-            if (portId > m_videoStartupPort + VideoPortsSpace)
+            if (portId > portIdBase + VideoPortsSpace)
             {
                 portId = portId - VideoPortsSpace;
             }
 
-            if (portId < m_videoStartupPort || portId > m_videoStartupPort + 1000)
+            if (portId < portIdBase || portId > portIdBase + 1000)
             {
                 throw new Exception("PortId:" + localPortID + " is out of range");
             }
 
-            if (localPortID > m_videoStartupPort + VideoPortsSpace)
+            if (localPortID > portIdBase + VideoPortsSpace)
                 return false;
 
             return true;

@@ -92,27 +92,27 @@ namespace UltraViewEVP.Vos
             //Add the subnode for service configuration settings
             VWRegistryNode ptzNode = inRegistryNode.SubNodes["Surveillance Services"].AddSubNode("Required Files").AddSubNode("MobCamProtos");
             VWRegistryNode subNode;
-            foreach (string prototype in Enum.GetNames(typeof(PtzProtocolType)))
+            foreach (string protocol in Enum.GetNames(typeof(PtzProtocolType)))
             {
-                subNode = ptzNode.AddSubNode(prototype);
-                subNode.AddSubKey("Revision", int.Parse(MobCamProtos.ResourceManager.GetString(prototype + "_" + "Revision")));
-                subNode.AddSubKey("Size", int.Parse(MobCamProtos.ResourceManager.GetString(prototype + "_" + "Size")));
-                subNode.AddSubKey("MD5Hash", MobCamProtos.ResourceManager.GetString(prototype + "_" + "MD5"));
+                subNode = ptzNode.AddSubNode(protocol);
+                subNode.AddSubKey("Revision", int.Parse(MobCamProtos.ResourceManager.GetString(protocol + "_" + "Revision")));
+                subNode.AddSubKey("Size", int.Parse(MobCamProtos.ResourceManager.GetString(protocol + "_" + "Size")));
+                subNode.AddSubKey("MD5Hash", MobCamProtos.ResourceManager.GetString(protocol + "_" + "MD5"));
             }
         }
 
         public void DeserializeRegistry(VWRegistryNode inRegistryNode)
         {
             // The node three levels above this camera entry must hold "Com Port Manager/Ports".
-            VWRegistryNode subNode = inRegistryNode.SuperNode.SuperNode.SuperNode;
+            VWRegistryNode servicesNode = inRegistryNode.SuperNode.SuperNode.SuperNode;
             // ComPortId must exactly match a port node name as built by
             // SerialPort.SerializeRegistry.
-            VWRegistryNode comPortManagerNode = subNode.SubNodes["Com Port Manager"].SubNodes["Ports"].SubNodes[inRegistryNode.SubKeys["ComPortId"].KeyValueStr];
+            VWRegistryNode comPortNode = servicesNode.SubNodes["Com Port Manager"].SubNodes["Ports"].SubNodes[inRegistryNode.SubKeys["ComPortId"].KeyValueStr];
             this.Index = inRegistryNode.SubKeys["TcpPort"].KeyValueInt - int.Parse(PortValues.PtzStartupPort);
             this.Address = inRegistryNode.SubKeys["CameraId"].KeyValueInt;
             // The serial port index comes from the port's TcpPort key, not from the ComPortId
             // text.
-            this.SerialPortIndex = GetComPortIndex(comPortManagerNode);
+            this.SerialPortIndex = GetComPortIndex(comPortNode);
             this.PtzProtocol = (PtzProtocolType)EnumDescription.Parse(typeof(PtzProtocolType), inRegistryNode.SubKeys["Proto"].KeyValueStr);
         }
 

@@ -121,13 +121,13 @@ namespace UltraViewEVP.Vos
                     // We need to keep backward compatibility with an older version of the registry, treating a different recording
                     if (((VwConfiguration)this.Parent.Parent).ConfigurationToolVersion.Length == 0)
                     {
-                        bool ourFlag1 = logicalIndex > 500;
-                        bool ourFlag2 = source.SourceId > 500;
+                        bool spotIsRemote = logicalIndex > 500;
+                        bool sourceIsRemote = source.SourceId > 500;
                         // Old registries without a configuration tool version use a different
                         // rule. Spot and source must lie on the same side of 500, and their ids
                         // must differ by 0, 125, 250 or 375 in either direction. Spot 3 matches
                         // sources 3, 128, 253 and 378, and spot 128 also matches source 3.
-                        sourceFound = (ourFlag1 == ourFlag2) && ((source.SourceId == logicalIndex) || (source.SourceId == (logicalIndex + 125)) || (source.SourceId == (logicalIndex + 250)) || (source.SourceId == (logicalIndex + 375)) || (source.SourceId == (logicalIndex)) || ((source.SourceId + 125) == logicalIndex) || ((source.SourceId + 250) == logicalIndex) || ((source.SourceId + 375) == (logicalIndex)));
+                        sourceFound = (spotIsRemote == sourceIsRemote) && ((source.SourceId == logicalIndex) || (source.SourceId == (logicalIndex + 125)) || (source.SourceId == (logicalIndex + 250)) || (source.SourceId == (logicalIndex + 375)) || (source.SourceId == (logicalIndex)) || ((source.SourceId + 125) == logicalIndex) || ((source.SourceId + 250) == logicalIndex) || ((source.SourceId + 375) == (logicalIndex)));
                     }
 
                     if (sourceFound)

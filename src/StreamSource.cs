@@ -855,10 +855,10 @@ namespace UltraViewEVP.Vos
             // The numerator/denominator ratio is rounded to the nearest 0.5. For example,
             // 30000/2002 = 14.985 gives 15. Math.Round rounds midpoints to even, so without the
             // +0.0001 a value of 12.25 would drop to 12 rather than rise to 12.5.
-            double This_Sucks = (double)fpsNumerator / (double)fpsDenominator;
+            double roundedFps = (double)fpsNumerator / (double)fpsDenominator;
 
             // round .0001 to remove floating point accuracy noise
-            This_Sucks = (Math.Round((This_Sucks + .0001) * 2) / 2);
+            roundedFps = (Math.Round((roundedFps + .0001) * 2) / 2);
 
             int maxFpsNum = GetFpsNumerator();
             int maxFpsDen = GetFpsDenominator();
@@ -885,27 +885,27 @@ namespace UltraViewEVP.Vos
                     }
                     if (fps > 0)
                     {
-                        This_Sucks = fps;
+                        roundedFps = fps;
                     }
                     break;
                 case Manufacturers.AXIS:
                     fps = CameraSettings.RetrieveFrameRate("AXIS", skipNumber, maxFps);
                     if (fps > 0)
                     {
-                        This_Sucks = fps;
+                        roundedFps = fps;
                     }
                     break;
                 case Manufacturers.PSIA:
                     fps = CameraSettings.RetrieveFrameRate("PSIA", skipNumber, maxFps);
                     if (fps > 0)
                     {
-                        This_Sucks = fps;
+                        roundedFps = fps;
                     }
                     break;
                 default:
                     break;
             }
-            return This_Sucks;
+            return roundedFps;
         }
         #endregion IVwEntity Members
 
@@ -939,8 +939,8 @@ namespace UltraViewEVP.Vos
 
                 if (slaveStream != null)
                 {
-                    VWRegistryNode sourceRegistrynode = inRegistryNode.AddSubNode(GetSourceId(slaveStream).ToString());    // add the subnode at the ip camera port
-                    FillRegistrySourceNode(sourceRegistrynode, slaveStream);                                // fill it out
+                    VWRegistryNode slaveSourceRegistryNode = inRegistryNode.AddSubNode(GetSourceId(slaveStream).ToString());    // add the subnode at the ip camera port
+                    FillRegistrySourceNode(slaveSourceRegistryNode, slaveStream);                                // fill it out
                 }
 
             }
@@ -1189,21 +1189,21 @@ namespace UltraViewEVP.Vos
         private void DeserializeLocalStream(VWRegistryNode inRegistryNode)
         {
             VWRegistryNode configurationNode = inRegistryNode.SuperNode.SuperNode.SuperNode;
-            VWRegistryNode streamingzNodeMax = inRegistryNode.SubNodes["StreamingNodes"].SubNodes["0"];
+            VWRegistryNode largestStreamingNode = inRegistryNode.SubNodes["StreamingNodes"].SubNodes["0"];
 
             double fps = 0;
             // The low-latency flag is not stored directly; it is worked out from DefaultGop.
-            bool t = ((VideoInput)Parent).IsLowLatency(inRegistryNode.SubKeys["DefaultGop"].KeyValueInt);
+            bool lowLatency = ((VideoInput)Parent).IsLowLatency(inRegistryNode.SubKeys["DefaultGop"].KeyValueInt);
             // The frame rate is rebuilt from streaming node "0", the largest one.
-            fps = this.GetFpsFromSkip((int)(double.Parse(streamingzNodeMax.SubKeys["FpsNumerator"].KeyValueStr)), (int)(double.Parse(streamingzNodeMax.SubKeys["FpsDenominator"].KeyValueStr)), t, ((VideoInput)Parent).Manufacturer, ((VideoInput)Parent).IpcamType, inRegistryNode.SubKeys["Format"].KeyValueStr);
+            fps = this.GetFpsFromSkip((int)(double.Parse(largestStreamingNode.SubKeys["FpsNumerator"].KeyValueStr)), (int)(double.Parse(largestStreamingNode.SubKeys["FpsDenominator"].KeyValueStr)), lowLatency, ((VideoInput)Parent).Manufacturer, ((VideoInput)Parent).IpcamType, inRegistryNode.SubKeys["Format"].KeyValueStr);
 
             this.Codec = (Codecs)Tools.EnumDescription.Parse(typeof(Codecs), inRegistryNode.SubKeys["IpcamCodec"].KeyValueStr);
 
             FrameRate = (float)fps;
-            if (streamingzNodeMax.SubKeys.ContainsKey("Width") && streamingzNodeMax.SubKeys.ContainsKey("Height"))
+            if (largestStreamingNode.SubKeys.ContainsKey("Width") && largestStreamingNode.SubKeys.ContainsKey("Height"))
             {
-                this.Resolution.Width = int.Parse(streamingzNodeMax.SubKeys["Width"].KeyValueStr);
-                this.Resolution.Height = int.Parse(streamingzNodeMax.SubKeys["Height"].KeyValueStr);
+                this.Resolution.Width = int.Parse(largestStreamingNode.SubKeys["Width"].KeyValueStr);
+                this.Resolution.Height = int.Parse(largestStreamingNode.SubKeys["Height"].KeyValueStr);
             }
 
             int bw = 0;
@@ -1215,7 +1215,7 @@ namespace UltraViewEVP.Vos
             }
             Bandwidth = bw;
 
-            LowLatencyEnabled = t;
+            LowLatencyEnabled = lowLatency;
 
             if (inRegistryNode.SubKeys.ContainsKey("IpcamRotation"))
             {
@@ -1251,12 +1251,12 @@ namespace UltraViewEVP.Vos
 
             this.Codec = (Codecs)Tools.EnumDescription.Parse(typeof(Codecs), string.Empty);
 
-            bool t = false;
+            bool lowLatency = false;
             if (inRegistryNode.SubKeys.ContainsKey("FpsNumerator") &&
                 inRegistryNode.SubKeys.ContainsKey("FpsDenominator") &&
                 inRegistryNode.SubKeys.ContainsKey("Format"))
             {
-                this.FrameRate = (float)GetFpsFromSkip((int)(double.Parse(inRegistryNode.SubKeys["FpsNumerator"].KeyValueStr)), (int)(double.Parse(inRegistryNode.SubKeys["FpsDenominator"].KeyValueStr)), t, ((VideoInput)Parent).Manufacturer, ((VideoInput)Parent).IpcamType, inRegistryNode.SubKeys["Format"].KeyValueStr);
+                this.FrameRate = (float)GetFpsFromSkip((int)(double.Parse(inRegistryNode.SubKeys["FpsNumerator"].KeyValueStr)), (int)(double.Parse(inRegistryNode.SubKeys["FpsDenominator"].KeyValueStr)), lowLatency, ((VideoInput)Parent).Manufacturer, ((VideoInput)Parent).IpcamType, inRegistryNode.SubKeys["Format"].KeyValueStr);
             }
             if (inRegistryNode.SubKeys.ContainsKey("Width") && inRegistryNode.SubKeys.ContainsKey("Height"))
             {
