@@ -66,7 +66,7 @@ namespace UltraViewEVP.Vos
             int portIndex = (tcpPort - int.Parse(PortValues.VideoStartupPort)) / Nports;
             // Blocks come in pairs (main, alternate). Pair 0 is the direct streams, so blocks 2
             // and 3 give index 0 and blocks 4 and 5 give index 1. Offsets below 100 give -1.
-            int decimatedIndex = portIndex / 2 - 1;
+            int decimatedIndex = portIndex / MaxEncoders - 1;
             return decimatedIndex;
         }
 

@@ -121,8 +121,8 @@ namespace UltraViewEVP.Vos
                     // We need to keep backward compatibility with an older version of the registry, treating a different recording
                     if (((VwConfiguration)this.Parent.Parent).ConfigurationToolVersion.Length == 0)
                     {
-                        bool spotIsRemote = logicalIndex > 500;
-                        bool sourceIsRemote = source.SourceId > 500;
+                        bool spotIsRemote = logicalIndex > PortMapper.VideoPortsSpace;
+                        bool sourceIsRemote = source.SourceId > PortMapper.VideoPortsSpace;
                         // Old registries without a configuration tool version use a different
                         // rule. Spot and source must lie on the same side of 500, and their ids
                         // must differ by 0, 125, 250 or 375 in either direction. Spot 3 matches

@@ -961,7 +961,7 @@ namespace UltraViewEVP.Vos
             // input reuses the first id it was given.
             identifier = PortMapper.CalculateVideoPortId(inputSource.Index, isAlternate);
 
-            string key = inputSource.Data.Address.ToString() + ":" + (inputSource.Index + 5001);
+            string key = inputSource.Data.Address.ToString() + ":" + (inputSource.Index + PortMapper.FIRST_VIDEO_PORT);
 
             if (slaveStream != null)
             {
@@ -1603,7 +1603,7 @@ namespace UltraViewEVP.Vos
             {
                 // A VOS-based input's id is "4." followed by its port id; for example, port id 3
                 // gives "4.3".
-                return (4).ToString() + "." + GetPortId();
+                return ((int)Manufacturers.SVC).ToString() + "." + GetPortId();
             }
             else
             {
