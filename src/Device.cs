@@ -292,7 +292,7 @@ namespace UltraViewEVP.Vos {
                         string[] evtSplit = evtMng.Split(evtMngSplit);
                         EventManager currentEvtManager = new EventManager();
                         currentEvtManager.Host = evtSplit[0];
-                        currentEvtManager.Port = int.Parse((evtSplit[1]));
+                        currentEvtManager.Port = int.Parse(evtSplit[1]);
                         if(evtSplit.Length == 3) {
                             currentEvtManager.TunnelPort = int.Parse(evtSplit[2]);
                         }

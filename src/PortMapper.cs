@@ -211,7 +211,6 @@ namespace UltraViewEVP.Vos
 			    return -1;
 		    }
 
-		    portId = inputIndex;
             if (isAlternate)
             {
 			    portId += Nports;
@@ -222,9 +221,7 @@ namespace UltraViewEVP.Vos
 
         public static int CalculateVideoPortId(int inputIndex, int decimatedIndex, bool isAlternate)
         {
-		    int portId = 0;
-    		
-		    portId = CalculateVideoPortId(inputIndex, isAlternate);
+		    int portId = CalculateVideoPortId(inputIndex, isAlternate);
             if (portId == -1)
             {
                 return -1;

@@ -263,7 +263,7 @@ namespace UltraViewEVP.Vos
                     // not mandatory in schedules
                     writer.WriteElementString(
                         "Percentage",
-                        (((double)(storage.Size * 100) / (double)((DiskSpace)storage.Parent).Size).ToString((System.IFormatProvider)System.Globalization.CultureInfo.InvariantCulture)));
+                        (((double)(storage.Size * 100) / ((DiskSpace)storage.Parent).Size).ToString(System.Globalization.CultureInfo.InvariantCulture)));
                     writer.WriteElementString("TimeLength", storage.TimeLength.ToString());
 
                     writer.WriteEndElement();
@@ -278,7 +278,7 @@ namespace UltraViewEVP.Vos
                     // not mandatory in schedules
                     writer.WriteElementString(
                         "Percentage",
-                        (((double)(storage.Size * 100) / (double)((DiskSpace)storage.Parent).Size).ToString((System.IFormatProvider)System.Globalization.CultureInfo.InvariantCulture)));
+                        (((double)(storage.Size * 100) / ((DiskSpace)storage.Parent).Size).ToString(System.Globalization.CultureInfo.InvariantCulture)));
                     writer.WriteElementString("TimeLength", storage.TimeLength.ToString());
 
                     writer.WriteEndElement();

@@ -188,8 +188,8 @@ namespace UltraViewEVP.Vos
                     {
                         comPortRegNode.AddSubKey("IpPort", 80);
                     }
-                    comPortRegNode.AddSubKey("UserName", ctlrAssociatedWithThisComPort.Data.IpCamera.Username.ToString());
-                    comPortRegNode.AddSubKey("Passwd", ctlrAssociatedWithThisComPort.Data.IpCamera.Password.ToString());
+                    comPortRegNode.AddSubKey("UserName", ctlrAssociatedWithThisComPort.Data.IpCamera.Username);
+                    comPortRegNode.AddSubKey("Passwd", ctlrAssociatedWithThisComPort.Data.IpCamera.Password);
                 }
                 else
                 {
@@ -250,7 +250,7 @@ namespace UltraViewEVP.Vos
                                 foreach (SerialPort comPort in ((Device)Parent).SerialPorts)
                                 {
                                     if (comPort.Index == ptz.SerialPortIndex)
-                                        comId = ((Device)Parent).General.Name.ToString() + "_" + comPort.Index.ToString();
+                                        comId = ((Device)Parent).General.Name + "_" + comPort.Index.ToString();
                                 }
                                 ptzRegNode.AddSubKey("ComPortId", comId);
                                 ptzRegNode.AddSubKey("DebugFlags", 0);
@@ -384,7 +384,7 @@ namespace UltraViewEVP.Vos
         /// </summary>
         public int CompareTo(SerialPort other)
         {
-            if (other != (SerialPort)null)
+            if (other != null)
             {
                 return this.Index.CompareTo(other.Index);
             }

@@ -646,7 +646,7 @@ namespace UltraViewEVP.Vos
             // give 10 * (81920 - 7280) / 78784 = 9.47, which rounds to 9. The 16384 keeps the
             // divisor non-zero when bandwidth stays 0. Quantum must parse with the invariant
             // culture, or double.Parse throws.
-            double returnValue = (10 * (storageSpace * 8192.0 - 1.04 * (double)bandwidth * (60 * double.Parse(DefaultConfigurationValues.Quantum, CultureInfo.InvariantCulture) + 10))) / (624 * (double)bandwidth + 16384);
+            double returnValue = (10 * (storageSpace * 8192.0 - 1.04 * bandwidth * (60 * double.Parse(DefaultConfigurationValues.Quantum, CultureInfo.InvariantCulture) + 10))) / (624 * bandwidth + 16384);
             // Only the upper bound is checked. When the reserve exceeds the space, the result is
             // negative and is returned as is.
             if (returnValue > Int32.MaxValue)
@@ -671,11 +671,11 @@ namespace UltraViewEVP.Vos
                 // The denominator grows by one step per skipped frame. For example, NTSC_M at
                 // FrameRate 15 gives skip 1 and 1001 * 2 = 2002. A FrameRate of 0 or less gives
                 // skip -1, so the result is 0.
-                fpsDen = fpsDen * (1 + GetSkipValue(FrameRate, (float)fps));
+                fpsDen = fpsDen * (1 + GetSkipValue(FrameRate, fps));
             }
             else
             {
-                fpsDen = fpsDen * (1 + GetSkipValue(slaveStream.FrameRate, (float)fps));
+                fpsDen = fpsDen * (1 + GetSkipValue(slaveStream.FrameRate, fps));
             }
 
             return fpsDen;
@@ -915,7 +915,6 @@ namespace UltraViewEVP.Vos
         internal void FillSource(VWRegistryNode inRegistryNode, SlaveStream slaveStream)
         {
             VideoInput inputSource = (VideoInput)Parent;
-            bool isAlternate = IsAlternate;
 
 
             List<Storage> vwStorages = new List<Storage>();
@@ -961,7 +960,7 @@ namespace UltraViewEVP.Vos
             // input reuses the first id it was given.
             identifier = PortMapper.CalculateVideoPortId(inputSource.Index, isAlternate);
 
-            string key = inputSource.Data.Address.ToString() + ":" + (inputSource.Index + PortMapper.FIRST_VIDEO_PORT);
+            string key = inputSource.Data.Address + ":" + (inputSource.Index + PortMapper.FIRST_VIDEO_PORT);
 
             if (slaveStream != null)
             {
@@ -1292,7 +1291,6 @@ namespace UltraViewEVP.Vos
                         {
                             SlaveStreams = new List<SlaveStream>();
                         }
-                        VWRegistryNode slaveStreamNode = sn.Value;
                         int sStreamNum;
                         // The parse skips the slave postfix and the one dash after it. When the
                         // postfix is absent, IndexOf returns -1, and the substring starts just
@@ -1361,10 +1359,7 @@ namespace UltraViewEVP.Vos
             inRegistryNode.AddSubKey("GopSize", this.GopSize);
 
             int fpsNum = GetFpsNumerator();
-            int fpsDen = GetFpsDenominator();
-            float fr = (float)fpsNum / (float)fpsDen;
-            int fps = (int)Math.Round(fr);
-            fpsDen = CalcFpsDenominator(slaveStream);
+            int fpsDen = CalcFpsDenominator(slaveStream);
             // The fps keys are written only when both parts are positive, which needs FrameRate >
             // 0.
             if ((fpsNum > 0) && (fpsDen > 0))
@@ -1398,10 +1393,7 @@ namespace UltraViewEVP.Vos
             VWRegistryNode streamingNodes = inRegistryNode.AddSubNode("StreamingNodes");
 
             int fpsNum = GetFpsNumerator();
-            int fpsDen = GetFpsDenominator();
-            float fr = (float)fpsNum / (float)fpsDen;
-            int fps = (int)Math.Round(fr);
-            fpsDen = CalcFpsDenominator(slaveStream);
+            int fpsDen = CalcFpsDenominator(slaveStream);
 
             // An IP camera gets one streaming node at full resolution. An analog input gets one
             // node per scale.
@@ -1471,10 +1463,8 @@ namespace UltraViewEVP.Vos
             VWRegistryNode encoderNodes = inRegistryNode.AddSubNode("EncoderNodes");
 
             // Tell the encoder to some skipping for us
-            int fpsNum = -1;
-            int fpsDen = -1;
-            fpsNum = GetFpsNumerator();
-            fpsDen = GetFpsDenominator();
+            int fpsNum = GetFpsNumerator();
+            int fpsDen = GetFpsDenominator();
             int d = fpsDen;
             int fps = (int)Math.Round((float)fpsNum / (float)fpsDen);
             // A skip value below 0 means FrameRate is not positive. Both fps values are then

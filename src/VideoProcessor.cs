@@ -359,7 +359,7 @@ namespace UltraViewEVP.Vos
             // input index, shared by every processor that builds the same key.
             int id = PortMapper.CalculateVideoPortId(((VideoInput)Parent.Parent).Index, isAlternate);
             // Address plus Index + 5001, e.g. "cam-host:5003" for input index 2.
-            string key = ((VideoInput)Parent.Parent).Data.Address.ToString() + ":" + (((VideoInput)Parent.Parent).Index + PortMapper.FIRST_VIDEO_PORT).ToString();
+            string key = ((VideoInput)Parent.Parent).Data.Address + ":" + (((VideoInput)Parent.Parent).Index + PortMapper.FIRST_VIDEO_PORT).ToString();
 
             if (string.Compare(((VideoInput)Parent.Parent).Data.Address, "localhost", StringComparison.OrdinalIgnoreCase) != 0)
             {
