@@ -166,8 +166,7 @@ namespace UltraViewEVP.Vos {
                 BuildGeneralDvrInfo(inRegistryNode);
 
                 if (ConfigurationTools != null && configurationTools.Count > 0) {
-                    VWRegistryNode configurationAccess;
-                    configurationAccess = inRegistryNode.SubNodes["Surveillance Services"].AddSubNode("Configuration Access");
+                    VWRegistryNode configurationAccess = inRegistryNode.SubNodes["Surveillance Services"].AddSubNode("Configuration Access");
                     foreach (ConfigurationTool configTool in configurationTools) {
                         configTool.SerializeRegistry(configurationAccess);
                     }
